@@ -21,17 +21,17 @@ public class Command_hsz2 : Command
     if( m_script == null )
     {
       ResourceManager mgr = new ResourceManager("ScriptCode", Assembly.GetExecutingAssembly());
-      m_script = mgr.GetString("hsz2");
-      if (m_script == null)
+      string script = mgr.GetString("hsz2");
+      if (script == null)
       {
         RhinoApp.WriteLine("The script code for {0} could not be retrieved from the plugin resources.", EnglishName);
         return Result.Nothing;
       }
 
-      m_script = DecryptString(m_script);
+      script = DecryptString(script);
       // The dash runs RunScript without its dialog; the underscore keeps the English command name
       // in any locale.
-      m_script = string.Format("-_RunScript ( {0} )", m_script);
+      m_script = string.Format("-_RunScript ( {0} )", script);
     }
 
 	if (RhinoApp.RunScript(m_script, false))

@@ -26,15 +26,15 @@ namespace RhinoGoLite.Commands
               if (null == m_script)
               {
                 ResourceManager rm = new ResourceManager("ScriptCode", Assembly.GetExecutingAssembly());
-                m_script = rm.GetString("lyobjlocklayer");
+                string script = rm.GetString("lyobjlocklayer");
                 // A missing resource leaves the cache null, so the next run retries the lookup.
-                if (null == m_script)
+                if (null == script)
                 {
                   Rhino.RhinoApp.WriteLine("The script code for {0} could not be retrieved from the plugin resources.", EnglishName);
                   return Rhino.Commands.Result.Failure;
                 }
-                m_script = DecryptString( m_script );
-                m_script = String.Format("-_RunScript ( {0} )", m_script);
+                script = DecryptString( script );
+                m_script = String.Format("-_RunScript ( {0} )", script);
               }
               // A false RunScript result is reported as Cancel, not Failure.
               return Rhino.RhinoApp.RunScript(m_script, false) ? Rhino.Commands.Result.Success : Rhino.Commands.Result.Cancel;
