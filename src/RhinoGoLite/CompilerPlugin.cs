@@ -21,9 +21,7 @@ namespace RhinoGoLite
         protected override LoadReturnCode OnLoad(ref string errorMessage)
         {
             var rc = base.OnLoad(ref errorMessage);
-            var msg = "RhinoGo lite loaded.";
-            if (!string.IsNullOrWhiteSpace(msg))
-                RhinoApp.WriteLine(msg);
+            RhinoApp.WriteLine("RhinoGo lite loaded.");
             return rc;
         }
     }
